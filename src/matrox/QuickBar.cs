@@ -31,6 +31,10 @@ internal class QuickBarFeature : MarshalByRefObject
   {
     // don't listen to desktop changes anymore
     DesktopEvents.DesktopConfigurationChanged -= new System.EventHandler( desktopManager_DesktopConfigurationChanged );
+    foreach( OutputWindow pda in attachedAdapterModeSetter )
+    {
+      pda.DesktopChanged -= new DesktopChangedHandler( pda_DesktopChanged );
+    }
 
     // close the trayicons
     foreach( QuickBarForm trayIcon in (QuickBarForm[])trayIconList.ToArray( typeof( QuickBarForm ) ) )
