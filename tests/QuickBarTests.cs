@@ -45,8 +45,7 @@ public class QuickBarTests : IDisposable
   [Fact]
   public void StartOpensOneQuickBarForTheSecondDisplay()
   {
-    Assert.Equal( 1, QuickBars().Count );
-    Assert.Same( second, ((QuickBarForm)QuickBars()[0]).GetDisplay() );
+    Assert.Same( second, ((QuickBarForm)Assert.Single( QuickBars() )).GetDisplay() );
   }
 
   [Fact]
@@ -77,7 +76,7 @@ public class QuickBarTests : IDisposable
     secondWindow.OnTop = true;
     Assert.Empty( QuickBars() );
     secondWindow.OnTop = false;
-    Assert.Equal( 1, QuickBars().Count );
+    Assert.Single( QuickBars() );
   }
 
   [Fact]
