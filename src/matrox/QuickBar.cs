@@ -4,7 +4,7 @@ using System.Collections;
 internal class QuickBarFeature : MarshalByRefObject
   , IFeature
 {
-  ArrayList attachedAdapterModeSetter = new ArrayList();
+  ArrayList attachedOutputWindows = new ArrayList();
 
   ArrayList trayIconList = new ArrayList();
 
@@ -16,7 +16,7 @@ internal class QuickBarFeature : MarshalByRefObject
   bool IFeature.Start()
   {
     // listen to desktop changes
-    DesktopEvents.DesktopConfigurationChanged += new System.EventHandler( desktopManager_DesktopConfigurationChanged );
+    DesktopEvents.DesktopConfigurationChanged += new System.EventHandler( desktopEvents_DesktopConfigurationChanged );
 
     // sync the displays
     DisplayChanged();
@@ -30,10 +30,10 @@ internal class QuickBarFeature : MarshalByRefObject
   void IFeature.Stop()
   {
     // don't listen to desktop changes anymore
-    DesktopEvents.DesktopConfigurationChanged -= new System.EventHandler( desktopManager_DesktopConfigurationChanged );
-    foreach( OutputWindow pda in attachedAdapterModeSetter )
+    DesktopEvents.DesktopConfigurationChanged -= new System.EventHandler( desktopEvents_DesktopConfigurationChanged );
+    foreach( OutputWindow attachedOutputWindow in attachedOutputWindows )
     {
-      pda.DesktopChanged -= new DesktopChangedHandler( pda_DesktopChanged );
+      attachedOutputWindow.DesktopChanged -= new DesktopChangedHandler( outputWindow_DesktopChanged );
     }
 
     // close the trayicons
@@ -43,20 +43,20 @@ internal class QuickBarFeature : MarshalByRefObject
     }
   }
 
-  private void desktopManager_DesktopConfigurationChanged(object sender, System.EventArgs e)
+  private void desktopEvents_DesktopConfigurationChanged(object sender, System.EventArgs e)
   {
   	try
   	{
   		// update
   		SyncTrayIcons();
   	}
-  	catch( FeatureException pde )
+  	catch( FeatureException ex )
   	{
-  		ErrorLog.Write( pde );
+  		ErrorLog.Write( ex );
   	}
   }
 
-  private void pda_DesktopChanged(object sender, Matrox.PowerDesk.Features.FeatureChanges e)
+  private void outputWindow_DesktopChanged(object sender, Matrox.PowerDesk.Features.FeatureChanges e)
   {
     // update
     DisplayChanged();
@@ -65,27 +65,27 @@ internal class QuickBarFeature : MarshalByRefObject
   private void SyncTrayIcons()
   {
     // listen to any available attached adapter's desktop changes
-    OutputWindow no;
+    OutputWindow outputWindow;
 
     // on attached adapters
-    foreach( OutputWindow pda in attachedAdapterModeSetter )
+    foreach( OutputWindow attachedOutputWindow in attachedOutputWindows )
     {
-      pda.DesktopChanged -= new DesktopChangedHandler( pda_DesktopChanged );
+      attachedOutputWindow.DesktopChanged -= new DesktopChangedHandler( outputWindow_DesktopChanged );
     }
 
     // initialize
-    attachedAdapterModeSetter.Clear();
+    attachedOutputWindows.Clear();
 
-    foreach( Adapter set in AdapterList.GetAll() )
+    foreach( Adapter adapter in AdapterList.GetAll() )
     {
-      foreach( Output o in set.AttachedOutputs )
+      foreach( Output o in adapter.AttachedOutputs )
       {
         // listen to all attached outputs
-        no = WindowFactory.FromOutput( set, o );
-        no.DesktopChanged += new DesktopChangedHandler( pda_DesktopChanged );
+        outputWindow = WindowFactory.FromOutput( adapter, o );
+        outputWindow.DesktopChanged += new DesktopChangedHandler( outputWindow_DesktopChanged );
 
         // keep track
-        attachedAdapterModeSetter.Add( no );
+        attachedOutputWindows.Add( outputWindow );
       }
     }
   }
@@ -93,17 +93,17 @@ internal class QuickBarFeature : MarshalByRefObject
   private void DisplayChanged()
   {
     // any attached outputs that are not on top?
-    bool enableForPrimary;
-    OutputWindow no;
-    foreach( Display s in DisplayList.GetAll() )
+    bool hasOutputNotOnTop;
+    OutputWindow outputWindow;
+    foreach( Display display in DisplayList.GetAll() )
     {
-      enableForPrimary = false;
-      foreach( Output o in s.AttachedOutputs )
+      hasOutputNotOnTop = false;
+      foreach( Output o in display.AttachedOutputs )
       {
-        no = WindowFactory.FromOutput( s.PowerDeskCompatibleAdapter, o );
-        if( !no.OnTop )
+        outputWindow = WindowFactory.FromOutput( display.PowerDeskCompatibleAdapter, o );
+        if( !outputWindow.OnTop )
         {
-          enableForPrimary = true;
+          hasOutputNotOnTop = true;
           break;
         }
       }
@@ -113,7 +113,7 @@ internal class QuickBarFeature : MarshalByRefObject
       // see if the display has a trayicon open
       foreach( QuickBarForm trayIcon in trayIconList )
       {
-        if( trayIcon.GetDisplay().Equals( s ) )
+        if( trayIcon.GetDisplay().Equals( display ) )
         {
           isTrayIconOpen = true;
           break;
@@ -121,18 +121,18 @@ internal class QuickBarFeature : MarshalByRefObject
       }
 
       // open a new instance if needed
-      if( enableForPrimary && !isTrayIconOpen )
+      if( hasOutputNotOnTop && !isTrayIconOpen )
       {
-        SettingsStore convert = (SettingsStore)ServiceLocator.GetService();
+        SettingsStore settings = (SettingsStore)ServiceLocator.GetService();
 
-        bool showFeature = (bool)convert.GetSetting( "Matrox.QuickBar.Show", true );
+        bool showFeature = (bool)settings.GetSetting( "Matrox.QuickBar.Show", true );
 
         if( showFeature )
         {
           QuickBarForm trayIcon;
 
           object o;
-          o = DelegateInvoker.Invoke( new FormFactory( this.CreateTrayIcon ), new object[]{ s } );
+          o = DelegateInvoker.Invoke( new FormFactory( this.CreateTrayIcon ), new object[]{ display } );
           trayIcon = (QuickBarForm)o;
           trayIcon.Closed += new EventHandler( trayIcon_Closed );
 
@@ -140,14 +140,14 @@ internal class QuickBarFeature : MarshalByRefObject
           trayIconList.Add( trayIcon );
         }
       }
-      else if( !enableForPrimary )
+      else if( !hasOutputNotOnTop )
       {
         if( isTrayIconOpen )
         {
           // find the instance and close it
           foreach( QuickBarForm trayIcon in (QuickBarForm[])trayIconList.ToArray( typeof( QuickBarForm ) ) )
           {
-            if( trayIcon.GetDisplay().Equals( s ) )
+            if( trayIcon.GetDisplay().Equals( display ) )
             {
               trayIcon.Close();
             }
