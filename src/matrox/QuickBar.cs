@@ -129,11 +129,7 @@ internal class QuickBarFeature : MarshalByRefObject
 
         if( showFeature )
         {
-          QuickBarForm trayIcon;
-
-          object o;
-          o = DelegateInvoker.Invoke( new FormFactory( this.CreateTrayIcon ), new object[]{ display } );
-          trayIcon = (QuickBarForm)o;
+          QuickBarForm trayIcon = (QuickBarForm)DelegateInvoker.Invoke( new FormFactory( this.CreateTrayIcon ), new object[]{ display } );
           trayIcon.Closed += new EventHandler( trayIcon_Closed );
 
           // keep track so we can close it later
