@@ -50,7 +50,7 @@ public partial class QuickBarForm : Form
     // once the user has finished moving the form, snap it to the nearest work area
     if(m.Msg == WM_EXITSIZEMOVE)
     {
-      this.FindDisplay();
+      this.SnapToNearestWorkArea();
     }
     base.WndProc (ref m);
   }
@@ -74,7 +74,7 @@ public partial class QuickBarForm : Form
   private void trayIconTimer_Tick(object sender, System.EventArgs e)
   {
     // snap to the nearest work area
-    this.FindDisplay();
+    this.SnapToNearestWorkArea();
   }
 
   private void EnsureOnTop(object sender, System.EventArgs e)
@@ -100,7 +100,7 @@ public partial class QuickBarForm : Form
     }
   }
 
-  private void FindDisplay()
+  private void SnapToNearestWorkArea()
   {
     int nearestArea = int.MaxValue;
     Output nearestOutput = null;
