@@ -102,7 +102,7 @@ public partial class QuickBarForm : Form
 
   private void SnapToNearestWorkArea()
   {
-    int nearestArea = int.MaxValue;
+    int nearestDistance = int.MaxValue;
     Output nearestOutput = null;
 
     // nearest attached primary output
@@ -112,10 +112,10 @@ public partial class QuickBarForm : Form
       no = WindowFactory.FromOutput( display.PowerDeskCompatibleAdapter, o );
       if( no.OnTop )
       {
-        int area = DistanceCalculator.GetDistance( o.WorkArea, this.Bounds );
-        if( area < nearestArea )
+        int distance = DistanceCalculator.GetDistance( o.WorkArea, this.Bounds );
+        if( distance < nearestDistance )
         {
-          nearestArea = area;
+          nearestDistance = distance;
           nearestOutput = o;
         }
       }
@@ -132,10 +132,10 @@ public partial class QuickBarForm : Form
           noo = WindowFactory.FromOutput( ((AttachedOutput)o).PowerDeskCompatibleAdapter, o );
           if( noo.OnTop )
           {
-            int area = DistanceCalculator.GetDistance( o.WorkArea, this.Bounds );
-            if( area < nearestArea )
+            int distance = DistanceCalculator.GetDistance( o.WorkArea, this.Bounds );
+            if( distance < nearestDistance )
             {
-              nearestArea = area;
+              nearestDistance = distance;
               nearestOutput = o;
             }
           }
@@ -145,7 +145,7 @@ public partial class QuickBarForm : Form
 
     if( nearestOutput != null )
     {
-      nearestArea = int.MaxValue;
+      nearestDistance = int.MaxValue;
       Point location = Point.Empty;
 
       // top-left corner
@@ -168,41 +168,41 @@ public partial class QuickBarForm : Form
       int bottomRight = DistanceCalculator.GetDistance( this.Bounds, p );
 
       // select nearest
-      if( topLeft < nearestArea )
+      if( topLeft < nearestDistance )
       {
-        nearestArea = topLeft;
+        nearestDistance = topLeft;
         location = nearestOutput.WorkArea.Location;
       }
-      if( topRight < nearestArea )
+      if( topRight < nearestDistance )
       {
-        nearestArea = topRight;
+        nearestDistance = topRight;
         p = nearestOutput.WorkArea.Location; 
         p.Offset( nearestOutput.WorkArea.Width, 0 );
         location = p;
       }
-      if( bottomLeft < nearestArea )
+      if( bottomLeft < nearestDistance )
       {
-        nearestArea = bottomLeft;
+        nearestDistance = bottomLeft;
         p = nearestOutput.WorkArea.Location; 
         p.Offset( 0, nearestOutput.WorkArea.Height );
         location = p;
       }
-      if( bottomRight < nearestArea )
+      if( bottomRight < nearestDistance )
       {
-        nearestArea = bottomRight;
+        nearestDistance = bottomRight;
         p = nearestOutput.WorkArea.Location; 
         p.Offset( nearestOutput.WorkArea.Width, nearestOutput.WorkArea.Height );
         location = p;
       }
 
       // keep the form inside the work area
-      if( nearestArea != topLeft )
+      if( nearestDistance != topLeft )
       {
-        if( nearestArea == topRight )
+        if( nearestDistance == topRight )
         {
           location.Offset( -this.Width, 0 );
         }
-        else if( nearestArea == bottomLeft )
+        else if( nearestDistance == bottomLeft )
         {
           location.Offset( 0, -this.Height );
         }
