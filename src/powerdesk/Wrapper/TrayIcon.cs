@@ -81,16 +81,16 @@ public partial class QuickBarForm : Form
   {
     try
     {
-      OutputWindow no;
+      OutputWindow outputWindow;
 
       // the trayicon is attached to a display attached to this set
       foreach( Output o in display.AttachedOutputs )
       {
         // ensure attached outputs are on top
-        no = WindowFactory.FromOutput( display.PowerDeskCompatibleAdapter, o );
-        if( !no.OnTop )
+        outputWindow = WindowFactory.FromOutput( display.PowerDeskCompatibleAdapter, o );
+        if( !outputWindow.OnTop )
         {
-          no.OnTop = true;
+          outputWindow.OnTop = true;
         }
       }
     }
@@ -106,11 +106,11 @@ public partial class QuickBarForm : Form
     Output nearestOutput = null;
 
     // nearest attached primary output
-    OutputWindow no;
+    OutputWindow outputWindow;
     foreach( Output o in display.AttachedOutputs )
     {
-      no = WindowFactory.FromOutput( display.PowerDeskCompatibleAdapter, o );
-      if( no.OnTop )
+      outputWindow = WindowFactory.FromOutput( display.PowerDeskCompatibleAdapter, o );
+      if( outputWindow.OnTop )
       {
         int distance = DistanceCalculator.GetDistance( o.WorkArea, this.Bounds );
         if( distance < nearestDistance )
@@ -124,13 +124,12 @@ public partial class QuickBarForm : Form
     // look in secondaries
     if( nearestOutput == null )
     {
-      OutputWindow noo;
-      foreach( Display s in display.PowerDeskCompatibleAdapter.PowerDeskCompatibleDisplays )
+      foreach( Display adapterDisplay in display.PowerDeskCompatibleAdapter.PowerDeskCompatibleDisplays )
       {
-        foreach( Output o in s.AttachedOutputs )
+        foreach( Output o in adapterDisplay.AttachedOutputs )
         {
-          noo = WindowFactory.FromOutput( ((AttachedOutput)o).PowerDeskCompatibleAdapter, o );
-          if( noo.OnTop )
+          outputWindow = WindowFactory.FromOutput( ((AttachedOutput)o).PowerDeskCompatibleAdapter, o );
+          if( outputWindow.OnTop )
           {
             int distance = DistanceCalculator.GetDistance( o.WorkArea, this.Bounds );
             if( distance < nearestDistance )
